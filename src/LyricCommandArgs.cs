@@ -15,8 +15,8 @@ namespace Renlerix.Lyric.DataObject
 
         public LyricCommandId CommandId
         {
-            // Returns the command as an id, relying on a conversion from the command type.
-            get { return Command; }
+            // Returns the command as an id; the two types match by number.
+            get { return (LyricCommandId)Command; }
         }
 
         public Engine.DataEngineCommand Command;

@@ -119,6 +119,21 @@ namespace Renlerix.Lyric.DataObject
                 eventObj(this, args);
         }
 
+        // Execute the packed commands in slot order up to the first
+        // NoCommand; true when at least one ran.
+        public virtual bool Execute(DataUnion commands)
+        {
+            bool done = false;
+
+            for (int slot = 0; slot < DataUnion.Slots && commands[slot] != LyricCommandId.NoCommand; ++slot)
+            {
+                Execute((DataEngineCommand)commands[slot]);
+                done = true;
+            }
+
+            return done;
+        }
+
         // Get the specified value for the field as determined
         // by the column name.
         public virtual string GetColumnValue(String columnName)

@@ -103,6 +103,25 @@ namespace Renlerix.Lyric.DataObject {
 			return false;
 		}
 		
+		[return : MarshalAs(UnmanagedType.U1)]
+		public bool WriteXMLToFile(string xmlFile)
+		{
+			try
+			{
+				// The list is written as UTF-8, the encoding ReadXMLFile reads.
+				using (System.IO.StreamWriter sw = new System.IO.StreamWriter(xmlFile, false, System.Text.Encoding.UTF8))
+				{
+					sw.Write(ToXML());
+					return true;
+				}
+			}
+			catch
+			{
+			}
+			// A path that cannot be written or a list that cannot be turned into XML ends here.
+			return false;
+		}
+
 		public String ToXML()
 		{
 			return ParameterList.ToXmlString(this.parameters);
