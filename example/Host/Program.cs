@@ -8,17 +8,19 @@ namespace Host
     /// <summary>
     /// Plays the graphics host: loads a data source configuration, shows its records in text
     /// targets that print themselves, and steps through them every second frame.
-    /// Usage: Host.exe [--configure] CONFIG-FILE TARGET...
+    /// It keeps two parameter lists, Application and Scene (a parameter per target), for a
+    /// Parameters source. Usage: Host.exe [--configure] [--parameters] CONFIG-FILE TARGET...
     /// </summary>
     internal static unsafe class Program
     {
         private static int Main(string[] args)
         {
             bool configure = args.Contains("--configure");
-            string[] rest = args.Where(arg => arg != "--configure").ToArray();
+            bool parameters = args.Contains("--parameters");
+            string[] rest = args.Where(arg => !arg.StartsWith("--")).ToArray();
             if (rest.Length < 2)
             {
-                Console.Error.WriteLine("usage: Host.exe [--configure] CONFIG-FILE TARGET...");
+                Console.Error.WriteLine("usage: Host.exe [--configure] [--parameters] CONFIG-FILE TARGET...");
                 return 2;
             }
 
@@ -28,6 +30,15 @@ namespace Host
             foreach (HostTarget target in targets)
                 Module1.DataObjectAddTarget(data, target.Pointer);
             Module1.DataObjectSetEventHandler(data, handler.Pointer);
+
+            NativeParameterList* application = Module1.ParameterListCreate();
+            NativeParameterList* scene = Module1.ParameterListCreate();
+            AddParameter(application, "Configuration", rest[0]);
+            foreach (HostTarget target in targets)
+                AddParameter(scene, target.Name, target.Name);
+            Module1.DataObjectSetParameterProvider(data, application, scene);
+            if (parameters)
+                Module1.DataObjectShowParametersDialog(application, scene);
 
             int status;
             using (HostString config = new HostString(File.ReadAllText(rest[0])))
@@ -50,10 +61,18 @@ namespace Host
             }
 
             Module1.DataObjectRelease(data);
+            Module1.ParameterListRelease(application);
+            Module1.ParameterListRelease(scene);
             foreach (HostTarget target in targets)
                 target.Dispose();
             handler.Dispose();
             return status == 0 ? 0 : 1;
+        }
+
+        private static void AddParameter(NativeParameterList* list, string key, string value)
+        {
+            fixed (char* keyChars = key, valueChars = value)
+                Module1.ParameterListAdd(list, (ushort*)keyChars, (ushort*)valueChars);
         }
     }
 }

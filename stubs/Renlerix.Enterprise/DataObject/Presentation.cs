@@ -72,6 +72,7 @@ namespace Renlerix.Enterprise.DataObject.Presentation
 
         public DataAggregationForm()
         {
+            Name = "DataAggregationForm";
             Text = "Data Source";
             ClientSize = new Size(820, 400);
             StartPosition = FormStartPosition.CenterScreen;
