@@ -46,21 +46,25 @@ namespace Renlerix.Enterprise.DataObject
     }
 
     /// <summary>A provider that reads its whole source into a DataSet on each Open.</summary>
-    public abstract class DataProvider : IDataProvider, IDisposable
+    public class DataProvider : IDataProvider, IDisposable
     {
+        private readonly Func<DataSet> load;
         private DataSet data;
+
+        public DataProvider(Func<DataSet> load)
+        {
+            this.load = load;
+        }
 
         public event EventHandler Ready;
 
         public event EventHandler OpenFailure;
 
-        protected abstract DataSet Load();
-
         public bool Open()
         {
             try
             {
-                data = Load();
+                data = load();
             }
             catch (Exception)
             {
@@ -91,15 +95,9 @@ namespace Renlerix.Enterprise.DataObject
         {
             Close();
         }
-
-        protected static DataSet Single(DataTable table)
-        {
-            DataSet set = new DataSet();
-            set.Tables.Add(table);
-            return set;
-        }
     }
 
+    /// <summary>A source's settings; its provider reads the source with Load, at each open.</summary>
     public abstract class DataProviderSettings : IDataProviderSettings, IDisposable
     {
         private DataProvider provider;
@@ -111,10 +109,17 @@ namespace Renlerix.Enterprise.DataObject
 
         public IDataProvider GetProvider()
         {
-            return provider ?? (provider = CreateProvider());
+            return provider ?? (provider = new DataProvider(Load));
         }
 
-        protected abstract DataProvider CreateProvider();
+        protected abstract DataSet Load();
+
+        protected static DataSet Single(DataTable table)
+        {
+            DataSet set = new DataSet();
+            set.Tables.Add(table);
+            return set;
+        }
 
         /// <summary>Disposes the provider these settings made, if any.</summary>
         public void Dispose()

@@ -25,25 +25,10 @@ namespace Renlerix.Enterprise.DataObject.Providers.Parameters
         [Browsable(false)]
         public IParameterListProvider ParameterListProvider { get; set; }
 
-        protected override DataProvider CreateProvider()
-        {
-            return new ParameterDataProvider(this);
-        }
-    }
-
-    /// <summary>A table per list name, one row, a column per parameter; no lists, no open.</summary>
-    public class ParameterDataProvider : DataProvider
-    {
-        private readonly ParameterDataProviderSettings settings;
-
-        public ParameterDataProvider(ParameterDataProviderSettings settings)
-        {
-            this.settings = settings;
-        }
-
+        /// <summary>A table per list name, one row, a column per parameter; no lists, no open.</summary>
         protected override DataSet Load()
         {
-            IParameterListProvider lists = settings.ParameterListProvider;
+            IParameterListProvider lists = ParameterListProvider;
             if (lists == null)
                 return null;
             DataSet data = new DataSet();

@@ -10,34 +10,19 @@ using Renlerix.Enterprise.DataObject.Presentation;
 
 namespace Renlerix.Enterprise.DataObject.Providers.Text
 {
+    /// <summary>The first line names the columns; one table named after the file.</summary>
     public class TextDataProviderSettings : DataProviderSettings
     {
         public string FileName { get; set; }
 
         public string Delimiter { get; set; } = ",";
 
-        protected override DataProvider CreateProvider()
-        {
-            return new TextDataProvider(this);
-        }
-    }
-
-    /// <summary>The first line names the columns; one table named after the file.</summary>
-    public class TextDataProvider : DataProvider
-    {
-        private readonly TextDataProviderSettings settings;
-
-        public TextDataProvider(TextDataProviderSettings settings)
-        {
-            this.settings = settings;
-        }
-
         protected override DataSet Load()
         {
-            string[] separator = { settings.Delimiter };
-            List<string[]> lines = File.ReadAllLines(settings.FileName).Where(line => line.Length > 0)
+            string[] separator = { Delimiter };
+            List<string[]> lines = File.ReadAllLines(FileName).Where(line => line.Length > 0)
                 .Select(line => line.Split(separator, System.StringSplitOptions.None)).ToList();
-            return Single(Tables.Create(Path.GetFileNameWithoutExtension(settings.FileName), lines[0], lines.Skip(1)));
+            return Single(Tables.Create(Path.GetFileNameWithoutExtension(FileName), lines[0], lines.Skip(1)));
         }
     }
 
@@ -48,30 +33,15 @@ namespace Renlerix.Enterprise.DataObject.Providers.Text
 
 namespace Renlerix.Enterprise.DataObject.Providers.Xml
 {
+    /// <summary>The tables that System.Data reads from the file.</summary>
     public class XmlDataProviderSettings : DataProviderSettings
     {
         public string FileName { get; set; }
 
-        protected override DataProvider CreateProvider()
-        {
-            return new XmlDataProvider(this);
-        }
-    }
-
-    /// <summary>The tables that System.Data reads from the file.</summary>
-    public class XmlDataProvider : DataProvider
-    {
-        private readonly XmlDataProviderSettings settings;
-
-        public XmlDataProvider(XmlDataProviderSettings settings)
-        {
-            this.settings = settings;
-        }
-
         protected override DataSet Load()
         {
             DataSet data = new DataSet();
-            data.ReadXml(settings.FileName);
+            data.ReadXml(FileName);
             return data;
         }
     }
@@ -83,31 +53,16 @@ namespace Renlerix.Enterprise.DataObject.Providers.Xml
 
 namespace Renlerix.Enterprise.DataObject.Providers.Rss
 {
-    public class RssDataProviderSettings : DataProviderSettings
-    {
-        public string Url { get; set; }
-
-        protected override DataProvider CreateProvider()
-        {
-            return new RssDataProvider(this);
-        }
-    }
-
     /// <summary>A feed from a file: or http: URL; one table "items".</summary>
-    public class RssDataProvider : DataProvider
+    public class RssDataProviderSettings : DataProviderSettings
     {
         private static readonly string[] Columns = { "title", "link", "description", "pubDate" };
 
-        private readonly RssDataProviderSettings settings;
-
-        public RssDataProvider(RssDataProviderSettings settings)
-        {
-            this.settings = settings;
-        }
+        public string Url { get; set; }
 
         protected override DataSet Load()
         {
-            IEnumerable<XElement> items = XDocument.Load(settings.Url).Descendants("item");
+            IEnumerable<XElement> items = XDocument.Load(Url).Descendants("item");
             return Single(Tables.Create("items", Columns, items.Select(item => Columns.Select(column => (string)item.Element(column) ?? "").ToList())));
         }
     }
@@ -120,22 +75,22 @@ namespace Renlerix.Enterprise.DataObject.Providers.Rss
 namespace Renlerix.Enterprise.DataObject.Providers.Directory
 {
     /// <summary>One table of the folder's files with the given endings, by name: Name, Path.</summary>
-    public class DirectoryDataProvider : DataProvider
+    public abstract class DirectoryDataProviderSettings : DataProviderSettings
     {
-        private readonly System.Func<string> folder;
         private readonly string table;
         private readonly string[] endings;
 
-        public DirectoryDataProvider(System.Func<string> folder, string table, params string[] endings)
+        protected DirectoryDataProviderSettings(string table, params string[] endings)
         {
-            this.folder = folder;
             this.table = table;
             this.endings = endings;
         }
 
+        public string Folder { get; set; }
+
         protected override DataSet Load()
         {
-            IEnumerable<string> files = System.IO.Directory.GetFiles(folder())
+            IEnumerable<string> files = System.IO.Directory.GetFiles(Folder)
                 .Where(file => endings.Contains(Path.GetExtension(file).ToLowerInvariant()))
                 .OrderBy(file => Path.GetFileName(file), System.StringComparer.Ordinal);
             return Single(Tables.Create(table, new[] { "Name", "Path" }, files.Select(file => new[] { Path.GetFileName(file), file })));
@@ -145,13 +100,10 @@ namespace Renlerix.Enterprise.DataObject.Providers.Directory
 
 namespace Renlerix.Enterprise.DataObject.Providers.Directory.Images
 {
-    public class ImageDataProviderSettings : DataProviderSettings
+    public class ImageDataProviderSettings : DirectoryDataProviderSettings
     {
-        public string Folder { get; set; }
-
-        protected override DataProvider CreateProvider()
+        public ImageDataProviderSettings() : base("Images", ".png", ".jpg", ".jpeg", ".gif", ".bmp", ".tif", ".tiff")
         {
-            return new DirectoryDataProvider(() => Folder, "Images", ".png", ".jpg", ".jpeg", ".gif", ".bmp", ".tif", ".tiff");
         }
     }
 
@@ -162,13 +114,10 @@ namespace Renlerix.Enterprise.DataObject.Providers.Directory.Images
 
 namespace Renlerix.Enterprise.DataObject.Providers.Directory.Movies
 {
-    public class MovieDataProviderSettings : DataProviderSettings
+    public class MovieDataProviderSettings : DirectoryDataProviderSettings
     {
-        public string Folder { get; set; }
-
-        protected override DataProvider CreateProvider()
+        public MovieDataProviderSettings() : base("Movies", ".avi", ".mov", ".mp4", ".mpg", ".mpeg", ".wmv", ".mkv")
         {
-            return new DirectoryDataProvider(() => Folder, "Movies", ".avi", ".mov", ".mp4", ".mpg", ".mpeg", ".wmv", ".mkv");
         }
     }
 

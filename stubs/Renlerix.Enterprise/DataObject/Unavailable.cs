@@ -8,32 +8,20 @@ using Renlerix.Enterprise.DataObject.Presentation;
 
 namespace Renlerix.Enterprise.DataObject.Providers
 {
-    public class UnavailableDataProvider : DataProvider
+    public abstract class UnavailableDataProviderSettings : DataProviderSettings
     {
-        private readonly string source;
-
-        public UnavailableDataProvider(string source)
-        {
-            this.source = source;
-        }
-
         protected override DataSet Load()
         {
-            throw new NotSupportedException(source + " sources are not at hand in this stand-in.");
+            throw new NotSupportedException(GetValueString() + " sources are not at hand in this stand-in.");
         }
     }
 }
 
 namespace Renlerix.Enterprise.DataObject.Providers.Web
 {
-    public class WebDataProviderSettings : DataProviderSettings
+    public class WebDataProviderSettings : UnavailableDataProviderSettings
     {
         public string Url { get; set; }
-
-        protected override DataProvider CreateProvider()
-        {
-            return new UnavailableDataProvider("Web page");
-        }
     }
 
     public class WebDataProviderSettingsMediator : DataProviderSettingsMediator<WebDataProviderSettings>
@@ -43,14 +31,9 @@ namespace Renlerix.Enterprise.DataObject.Providers.Web
 
 namespace Renlerix.Enterprise.DataObject.Providers.Excel
 {
-    public class ExcelDataProviderSettings : DataProviderSettings
+    public class ExcelDataProviderSettings : UnavailableDataProviderSettings
     {
         public string FileName { get; set; }
-
-        protected override DataProvider CreateProvider()
-        {
-            return new UnavailableDataProvider("Excel");
-        }
     }
 
     public class ExcelDataProviderSettingsMediator : DataProviderSettingsMediator<ExcelDataProviderSettings>
@@ -60,14 +43,9 @@ namespace Renlerix.Enterprise.DataObject.Providers.Excel
 
 namespace Renlerix.Enterprise.DataObject.Providers.Access
 {
-    public class AccessDataProviderSettings : DataProviderSettings
+    public class AccessDataProviderSettings : UnavailableDataProviderSettings
     {
         public string FileName { get; set; }
-
-        protected override DataProvider CreateProvider()
-        {
-            return new UnavailableDataProvider("Access");
-        }
     }
 
     public class AccessDataProviderSettingsMediator : DataProviderSettingsMediator<AccessDataProviderSettings>
@@ -77,14 +55,9 @@ namespace Renlerix.Enterprise.DataObject.Providers.Access
 
 namespace Renlerix.Enterprise.DataObject.Providers.Dsn
 {
-    public class DsnDataProviderSettings : DataProviderSettings
+    public class DsnDataProviderSettings : UnavailableDataProviderSettings
     {
         public string Dsn { get; set; }
-
-        protected override DataProvider CreateProvider()
-        {
-            return new UnavailableDataProvider("ODBC");
-        }
     }
 
     public class DsnDataProviderSettingsMediator : DataProviderSettingsMediator<DsnDataProviderSettings>
@@ -94,14 +67,9 @@ namespace Renlerix.Enterprise.DataObject.Providers.Dsn
 
 namespace Renlerix.Enterprise.DataObject.Providers.APWebFeed
 {
-    public class ApWebDataProviderSettings : DataProviderSettings
+    public class ApWebDataProviderSettings : UnavailableDataProviderSettings
     {
         public string Url { get; set; }
-
-        protected override DataProvider CreateProvider()
-        {
-            return new UnavailableDataProvider("News feed");
-        }
     }
 
     public class ApWebDataProviderSettingsMediator : DataProviderSettingsMediator<ApWebDataProviderSettings>
@@ -111,14 +79,9 @@ namespace Renlerix.Enterprise.DataObject.Providers.APWebFeed
 
 namespace Renlerix.Enterprise.DataObject.Providers.Google
 {
-    public class GoogleDataProviderSettings : DataProviderSettings
+    public class GoogleDataProviderSettings : UnavailableDataProviderSettings
     {
         public string Url { get; set; }
-
-        protected override DataProvider CreateProvider()
-        {
-            return new UnavailableDataProvider("Web service");
-        }
     }
 
     public class GoogleDataProviderSettingsMediator : DataProviderSettingsMediator<GoogleDataProviderSettings>
