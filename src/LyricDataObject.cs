@@ -22,7 +22,7 @@ namespace Renlerix.Lyric.DataObject
         public string ConfigStr
         {
             get {
-                return Sources.ToString();
+                return Sources != null ? Sources.ToString() : "";
             }
             set {
                 // Parses the string into a new configuration and goes through ConfigObj, so
@@ -37,6 +37,14 @@ namespace Renlerix.Lyric.DataObject
                 return Sources;
             }
             set {
+                // The previous engine's provider is closed and the engine disposed before they
+                // are replaced.
+                if (Engine != null)
+                {
+                    Close();
+                    Engine.Dispose();
+                }
+
                 // Order matters: Sources must be set before the engine is built, because the
                 // engine and Open read the provider through this object.
                 Sources = value;
@@ -51,8 +59,7 @@ namespace Renlerix.Lyric.DataObject
                     s.ParameterListProvider = paramProvider;
                 }
 
-                // A new engine is built on every assignment; the previous engine is replaced
-                // without being disposed here.
+                // A new engine is built on every assignment.
                 Engine = new LyricDataEngine(this);
 
                 Engine.EndOfData += new Props::EventHandler(OnEndOfData);
@@ -196,6 +203,7 @@ namespace Renlerix.Lyric.DataObject
                 result = true;
             }
 
+            Form.Dispose();
             Form = null;
 
             return result;
@@ -463,12 +471,14 @@ namespace Renlerix.Lyric.DataObject
 
                                 Sources.Bindings[i].TargetName = target;
                             }
+
+                            return true;
                         }
                     }
                 }
             }
 
-            // Always returns false, even when targets were assigned.
+            // False when no targets were assigned.
             return false;
         }
 
@@ -597,11 +607,11 @@ namespace Renlerix.Lyric.DataObject
                 // Configure to 1st table
 
                 IEnumerator<string> it = Provider.TableNames.GetEnumerator();
-                // The MoveNext result is not checked; with no tables the table name would be
-                // whatever Current gives on an exhausted enumerator.
-                it.MoveNext();
-                string name = it.Current;
-                Sources.Filter.TableName = name;
+                // With no tables the table name is left unset.
+                if (it.MoveNext())
+                {
+                    Sources.Filter.TableName = it.Current;
+                }
             }
 
             return true;
@@ -718,8 +728,10 @@ namespace Renlerix.Lyric.DataObject
 
         protected void OnReady(object o, System.EventArgs e)
         {
-            // Called when the provider reports ready; signals the wait in Open.
+            // Called when the provider reports ready, also after an open that returned false;
+            // signals the wait in Open.
             isOpen = true;
+            CreateFilter();
             Opened.Set();
         }
 

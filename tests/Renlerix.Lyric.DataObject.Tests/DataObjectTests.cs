@@ -20,14 +20,19 @@ namespace Renlerix.Lyric.DataObject.Tests
         [Fact]
         public void ConfigurationTextOpensTheSource()
         {
+            Assert.Equal("", Lyric.ConfigStr);
             Assert.Equal(0, SetConfig(Config(SongsFile())));
             Assert.True(Lyric.IsOpen);
             string text = Lyric.ConfigStr;
+            IDataProvider first = Lyric.ConfigObj.Settings.GetProvider();
 
             Assert.Equal(1, SetConfig(""));
             Assert.Equal(text, Lyric.ConfigStr);
 
             Assert.Equal(E_INVALIDARG, SetConfig(Config(TempPath("missing.csv"))));
+            Assert.False(Lyric.IsOpen);
+            Assert.Empty(first.TableNames);
+            first.Open();
             Assert.False(Lyric.IsOpen);
             Assert.Equal(E_INVALIDARG, SetConfig("not a configuration"));
         }
