@@ -4,23 +4,23 @@ using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Security;
 
-// The original mixed image's loader state and helpers, declared as Module1 declares ku..kx. No job
-// runs them.
+// The original mixed image's loader state and helpers, declared as Module1 declares ku..kx. The
+// host's calls never run them.
 internal unsafe partial class Module1
 {
-	internal static bool bl;
+	internal static bool initializedPerProcess;
 
-	internal static bool bn;
+	internal static bool initializedNative;
 
-	internal static bool br;
+	internal static bool nativeStartedHere;
 
-	internal static int bo;
+	internal static int domainCount;
 
-	internal static uint bv;
+	internal static uint __exit_list_size_m;
 
-	internal static delegate*<void>* bw;
+	internal static delegate*<void>* __onexitbegin_m;
 
-	internal static delegate*<void>* bx;
+	internal static delegate*<void>* __onexitend_m;
 
 	internal static uint __native_dllmain_reason = uint.MaxValue;
 

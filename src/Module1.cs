@@ -276,7 +276,7 @@ internal unsafe partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool IsInitializationRequired()
 	{
-		return (ev() && !bl) || (ew() && !bn && __native_startup_state == __enative_startup_state.__uninitialized);
+		return (ev() && !initializedPerProcess) || (ew() && !initializedNative && __native_startup_state == __enative_startup_state.__uninitialized);
 	}
 
 	internal static void ResetEntered()
@@ -336,16 +336,16 @@ internal unsafe partial class Module1
 	{
 		_exit_callback();
 		// The process-level flags are cleared so a later load can initialize again from scratch.
-		bl = false;
+		initializedPerProcess = false;
 		// The runtime is shut down only when this path started it, and the startup state is reset
 		// so it can be started again.
-		if (br)
+		if (nativeStartedHere)
 		{
 			_cexit();
 			__native_startup_state = __enative_startup_state.__uninitialized;
-			br = false;
+			nativeStartedHere = false;
 		}
-		bn = false;
+		initializedNative = false;
 		return 0;
 	}
 
@@ -359,7 +359,7 @@ internal unsafe partial class Module1
 		{
 			// The decrement must come before the app exit callbacks so the last domain to leave is
 			// known; only that one runs the process-wide teardown.
-			bool isLast = Interlocked.Decrement(ref bo) == 0;
+			bool isLast = Interlocked.Decrement(ref domainCount) == 0;
 			_app_exit_callback();
 			if (isLast)
 			{
@@ -376,7 +376,7 @@ internal unsafe partial class Module1
 		{
 			// Mirrors the increment done in Initialize, so a failed start still releases its share
 			// of the domain count and the last one out tears down process state.
-			bool isLast = Interlocked.Decrement(ref bo) == 0;
+			bool isLast = Interlocked.Decrement(ref domainCount) == 0;
 			CallAppExit();
 			if (isLast)
 			{
@@ -410,7 +410,7 @@ internal unsafe partial class Module1
 			}
 			finally
 			{
-				Interlocked.Increment(ref bo);
+				Interlocked.Increment(ref domainCount);
 				flag = true;
 			}
 			fm(language);
@@ -573,9 +573,9 @@ internal unsafe partial class Module1
 			IntPtr intPtr = Marshal.AllocHGlobal(128);
 			// The begin pointer is stored encoded, and end starts equal to begin, meaning the exit
 			// list is empty.
-			bw = (delegate*<void>*)_encode_pointer(intPtr.ToPointer());
-			bx = bw;
-			bv = 32u;
+			__onexitbegin_m = (delegate*<void>*)_encode_pointer(intPtr.ToPointer());
+			__onexitend_m = __onexitbegin_m;
+			__exit_list_size_m = 32u;
 			result = 1;
 		}
 		return result;

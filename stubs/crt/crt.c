@@ -1,5 +1,5 @@
 /*
- * Stand-in for the Windows and C++ runtime functions that Module1 imports on the jobs' paths
+ * Stand-in for the Windows and C++ runtime functions that Module1 imports for the host's calls
  * (kernel32's interlocked counters and the C++ library's wide string). The dll's dllmap points the
  * imported library names here.
  */
