@@ -25,8 +25,7 @@ internal unsafe partial class Module1
 	{
 		if (InterlockedDecrement((int*)((byte*)self + countOffset)) == 0)
 		{
-			var intPtr = new IntPtr(*(int*)((byte*)self + 4));
-			GCHandle gCHandle = (GCHandle)intPtr;
+			GCHandle gCHandle = (GCHandle)new IntPtr(*(int*)((byte*)self + 4));
 			((IDisposable)gCHandle.Target).Dispose();
 			gCHandle.Free();
 			Marshal.FreeHGlobal(new IntPtr(self));
@@ -66,23 +65,20 @@ internal unsafe partial class Module1
 
 	internal unsafe static int DataObjectExecute(NativeDataObject* self, DataUnion cmds, int interval)
 	{
-		var intPtr = new IntPtr(*(int*)((byte*)self + 4));
-		GCHandle gCHandle = (GCHandle)intPtr;
+		GCHandle gCHandle = (GCHandle)new IntPtr(*(int*)((byte*)self + 4));
 		return (!((LyricDataObject)gCHandle.Target).Execute(cmds, interval)) ? (-2147467259) : 0;
 	}
 
 	internal unsafe static int DataObjectGetBindingProperty(NativeDataObject* self, ushort* prop, tagVARIANT* val)
 	{
 		string name = new string((char*)prop);
-		var intPtr = new IntPtr(*(int*)((byte*)self + 4));
-		GCHandle gCHandle = (GCHandle)intPtr;
+		GCHandle gCHandle = (GCHandle)new IntPtr(*(int*)((byte*)self + 4));
 		object bindingProperty = ((LyricDataObject)gCHandle.Target).GetBindingProperty(name);
 		if (bindingProperty == null)
 		{
 			return -2147024809;
 		}
-		IntPtr intPtr2 = new IntPtr(val);
-		Marshal.GetNativeVariantForObject(bindingProperty, intPtr2);
+		Marshal.GetNativeVariantForObject(bindingProperty, new IntPtr(val));
 		return 0;
 	}
 
@@ -92,8 +88,7 @@ internal unsafe partial class Module1
 		{
 			return -2147024809;
 		}
-		var intPtr = new IntPtr(*(int*)((byte*)self + 4));
-		GCHandle gCHandle = (GCHandle)intPtr;
+		GCHandle gCHandle = (GCHandle)new IntPtr(*(int*)((byte*)self + 4));
 		((LyricDataObject)gCHandle.Target).SetParameterProvider(GetParameterList(app), GetParameterList(scene));
 		return 0;
 	}
@@ -109,8 +104,7 @@ internal unsafe partial class Module1
 
 	internal unsafe static Renlerix.Enterprise.Infrastructure.Parameters.ParameterList GetParameterList(NativeParameterList* list)
 	{
-		var intPtr = new IntPtr(*(int*)((byte*)list + 4));
-		GCHandle gCHandle = (GCHandle)intPtr;
+		GCHandle gCHandle = (GCHandle)new IntPtr(*(int*)((byte*)list + 4));
 		return ((LyricParameterList)gCHandle.Target).GetParameterList();
 	}
 }

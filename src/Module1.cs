@@ -459,8 +459,7 @@ internal unsafe partial class Module1
 	[DebuggerStepThrough]
 	internal unsafe static void FreeMessageHandle(Marshaller.Context* context)
 	{
-		var intPtr = new IntPtr(*(int*)context);
-		GCHandle gCHandle = (GCHandle)intPtr;
+		GCHandle gCHandle = (GCHandle)new IntPtr(*(int*)context);
 		gCHandle.Free();
 		*(int*)context = 0;
 	}
@@ -468,16 +467,14 @@ internal unsafe partial class Module1
 	[DebuggerStepThrough]
 	internal unsafe static Marshaller.Context* SetMessage(Marshaller.Context* context, string t)
 	{
-		var intPtr = new IntPtr(*(int*)context);
-		GCHandle gCHandle = (GCHandle)intPtr;
+		GCHandle gCHandle = (GCHandle)new IntPtr(*(int*)context);
 		gCHandle.Target = t;
 		return context;
 	}
 
 	internal unsafe static string GetMessage(Marshaller.Context* context)
 	{
-		var intPtr = new IntPtr(*(int*)context);
-		GCHandle gCHandle = (GCHandle)intPtr;
+		GCHandle gCHandle = (GCHandle)new IntPtr(*(int*)context);
 		return (string)gCHandle.Target;
 	}
 
@@ -486,8 +483,7 @@ internal unsafe partial class Module1
 	{
 		if (lockHandle != null)
 		{
-			var intPtr = new IntPtr(lockHandle);
-			return GCHandle.FromIntPtr(intPtr);
+			return GCHandle.FromIntPtr(new IntPtr(lockHandle));
 		}
 		return null;
 	}
@@ -633,8 +629,7 @@ internal unsafe partial class Module1
 	{
 		// Every data object keeps a GC handle to its managed LyricDataObject as a 32-bit int at
 		// byte offset 4.
-		var intPtr = new IntPtr(*(int*)((byte*)self + 4));
-		GCHandle gCHandle = (GCHandle)intPtr;
+		GCHandle gCHandle = (GCHandle)new IntPtr(*(int*)((byte*)self + 4));
 		// A successful Configure returns 0; a failed one returns 1, not an error HRESULT.
 		return (!((LyricDataObject)gCHandle.Target).Configure()) ? 1 : 0;
 	}
@@ -647,15 +642,13 @@ internal unsafe partial class Module1
 			// (0x80004005).
 			return -2147024809;
 		}
-		var intPtr = new IntPtr(*(int*)((byte*)self + 4));
-		GCHandle gCHandle = (GCHandle)intPtr;
+		GCHandle gCHandle = (GCHandle)new IntPtr(*(int*)((byte*)self + 4));
 		return (!((LyricDataObject)gCHandle.Target).AddTarget(target)) ? (-2147467259) : 0;
 	}
 
 	internal unsafe static int DataObjectClearTargets(NativeDataObject* self)
 	{
-		var intPtr = new IntPtr(*(int*)((byte*)self + 4));
-		GCHandle gCHandle = (GCHandle)intPtr;
+		GCHandle gCHandle = (GCHandle)new IntPtr(*(int*)((byte*)self + 4));
 		return (!((LyricDataObject)gCHandle.Target).ClearTargets()) ? (-2147467259) : 0;
 	}
 
@@ -665,11 +658,8 @@ internal unsafe partial class Module1
 		// unchanged.
 		if (!lg(config))
 		{
-			var intPtr = new IntPtr(*(int*)((byte*)self + 4));
-			GCHandle gCHandle = (GCHandle)intPtr;
+			GCHandle gCHandle = (GCHandle)new IntPtr(*(int*)((byte*)self + 4));
 			((LyricDataObject)gCHandle.Target).ConfigStr = new string((char*)lf(config));
-			IntPtr intPtr2 = new IntPtr(*(int*)((byte*)self + 4));
-			gCHandle = (GCHandle)intPtr2;
 			// The config is applied first; the result then reflects whether the object ended up
 			// open, returning E_INVALIDARG if not.
 			return (!((LyricDataObject)gCHandle.Target).IsOpen) ? (-2147024809) : 0;
@@ -679,8 +669,7 @@ internal unsafe partial class Module1
 
 	internal unsafe static void DataObjectSetFrame(NativeDataObject* self, int frame)
 	{
-		var intPtr = new IntPtr(*(int*)((byte*)self + 4));
-		GCHandle gCHandle = (GCHandle)intPtr;
+		GCHandle gCHandle = (GCHandle)new IntPtr(*(int*)((byte*)self + 4));
 		((LyricDataObject)gCHandle.Target).SetFrame(frame);
 	}
 
@@ -688,13 +677,10 @@ internal unsafe partial class Module1
 	internal unsafe static bool DataObjectUpdatesPending(NativeDataObject* self)
 	{
 		bool result;
-		IntPtr intPtr = new IntPtr(*(int*)((byte*)self + 4));
-		GCHandle gCHandle = (GCHandle)intPtr;
+		GCHandle gCHandle = (GCHandle)new IntPtr(*(int*)((byte*)self + 4));
 		// A freed or empty handle target reports no pending updates instead of failing.
 		if (gCHandle.Target != null)
 		{
-			IntPtr intPtr2 = new IntPtr(*(int*)((byte*)self + 4));
-			gCHandle = (GCHandle)intPtr2;
 			result = ((LyricDataObject)gCHandle.Target).UpdatesPending();
 		}
 		else
@@ -707,8 +693,7 @@ internal unsafe partial class Module1
 	internal unsafe static int DataObjectSetProviderType(NativeDataObject* self, ushort* prop)
 	{
 		string providerType = new string((char*)prop);
-		var intPtr = new IntPtr(*(int*)((byte*)self + 4));
-		GCHandle gCHandle = (GCHandle)intPtr;
+		GCHandle gCHandle = (GCHandle)new IntPtr(*(int*)((byte*)self + 4));
 		return (!((LyricDataObject)gCHandle.Target).SetProviderType(providerType)) ? (-2147467259) : 0;
 	}
 
@@ -718,16 +703,14 @@ internal unsafe partial class Module1
 		{
 			return -2147024809;
 		}
-		var intPtr = new IntPtr(*(int*)((byte*)self + 4));
-		GCHandle gCHandle = (GCHandle)intPtr;
+		GCHandle gCHandle = (GCHandle)new IntPtr(*(int*)((byte*)self + 4));
 		return (!((LyricDataObject)gCHandle.Target).SetEventHandler(handler)) ? (-2147467259) : 0;
 	}
 
 	internal unsafe static int DataObjectGetProviderProperty(NativeDataObject* self, ushort* prop, tagVARIANT* val)
 	{
 		string name = new string((char*)prop);
-		var intPtr = new IntPtr(*(int*)((byte*)self + 4));
-		GCHandle gCHandle = (GCHandle)intPtr;
+		GCHandle gCHandle = (GCHandle)new IntPtr(*(int*)((byte*)self + 4));
 		object providerProperty = ((LyricDataObject)gCHandle.Target).GetProviderProperty(name);
 		// A null property result means the name is unknown; in that case the caller's VARIANT is
 		// left untouched.
@@ -735,23 +718,20 @@ internal unsafe partial class Module1
 		{
 			return -2147024809;
 		}
-		IntPtr intPtr2 = new IntPtr(val);
-		Marshal.GetNativeVariantForObject(providerProperty, intPtr2);
+		Marshal.GetNativeVariantForObject(providerProperty, new IntPtr(val));
 		return 0;
 	}
 
 	internal unsafe static int DataObjectSetProviderProperty(NativeDataObject* self, ushort* prop, tagVARIANT* val)
 	{
-		IntPtr intPtr = new IntPtr(val);
-		object objectForNativeVariant = Marshal.GetObjectForNativeVariant(intPtr);
-		string text = new string((char*)prop);
+		object value = Marshal.GetObjectForNativeVariant(new IntPtr(val));
+		string name = new string((char*)prop);
 		// A VARIANT that converts to null, such as VT_EMPTY, is rejected with E_INVALIDARG just
 		// like a failed set.
-		if (objectForNativeVariant != null)
+		if (value != null)
 		{
-			IntPtr intPtr2 = new IntPtr(*(int*)((byte*)self + 4));
-			GCHandle gCHandle = (GCHandle)intPtr2;
-			if (((LyricDataObject)gCHandle.Target).SetProviderProperty(text, objectForNativeVariant))
+			GCHandle gCHandle = (GCHandle)new IntPtr(*(int*)((byte*)self + 4));
+			if (((LyricDataObject)gCHandle.Target).SetProviderProperty(name, value))
 			{
 				return 0;
 			}
@@ -762,28 +742,24 @@ internal unsafe partial class Module1
 	internal unsafe static int DataObjectGetFilterProperty(NativeDataObject* self, ushort* prop, tagVARIANT* val)
 	{
 		string name = new string((char*)prop);
-		var intPtr = new IntPtr(*(int*)((byte*)self + 4));
-		GCHandle gCHandle = (GCHandle)intPtr;
+		GCHandle gCHandle = (GCHandle)new IntPtr(*(int*)((byte*)self + 4));
 		object filterProperty = ((LyricDataObject)gCHandle.Target).GetFilterProperty(name);
 		if (filterProperty == null)
 		{
 			return -2147024809;
 		}
-		IntPtr intPtr2 = new IntPtr(val);
-		Marshal.GetNativeVariantForObject(filterProperty, intPtr2);
+		Marshal.GetNativeVariantForObject(filterProperty, new IntPtr(val));
 		return 0;
 	}
 
 	internal unsafe static int DataObjectSetFilterProperty(NativeDataObject* self, ushort* prop, tagVARIANT* val)
 	{
-		IntPtr intPtr = new IntPtr(val);
-		object objectForNativeVariant = Marshal.GetObjectForNativeVariant(intPtr);
-		string text = new string((char*)prop);
-		if (objectForNativeVariant != null)
+		object value = Marshal.GetObjectForNativeVariant(new IntPtr(val));
+		string name = new string((char*)prop);
+		if (value != null)
 		{
-			IntPtr intPtr2 = new IntPtr(*(int*)((byte*)self + 4));
-			GCHandle gCHandle = (GCHandle)intPtr2;
-			if (((LyricDataObject)gCHandle.Target).SetFilterProperty(text, objectForNativeVariant))
+			GCHandle gCHandle = (GCHandle)new IntPtr(*(int*)((byte*)self + 4));
+			if (((LyricDataObject)gCHandle.Target).SetFilterProperty(name, value))
 			{
 				return 0;
 			}
@@ -793,14 +769,12 @@ internal unsafe partial class Module1
 
 	internal unsafe static int DataObjectSetBindingProperty(NativeDataObject* self, ushort* prop, tagVARIANT* val)
 	{
-		IntPtr intPtr = new IntPtr(val);
-		object objectForNativeVariant = Marshal.GetObjectForNativeVariant(intPtr);
-		string text = new string((char*)prop);
-		if (objectForNativeVariant != null)
+		object value = Marshal.GetObjectForNativeVariant(new IntPtr(val));
+		string name = new string((char*)prop);
+		if (value != null)
 		{
-			IntPtr intPtr2 = new IntPtr(*(int*)((byte*)self + 4));
-			GCHandle gCHandle = (GCHandle)intPtr2;
-			if (((LyricDataObject)gCHandle.Target).SetBindingProperty(text, objectForNativeVariant))
+			GCHandle gCHandle = (GCHandle)new IntPtr(*(int*)((byte*)self + 4));
+			if (((LyricDataObject)gCHandle.Target).SetBindingProperty(name, value))
 			{
 				return 0;
 			}
@@ -810,23 +784,20 @@ internal unsafe partial class Module1
 
 	internal unsafe static int DataObjectOpen(NativeDataObject* self)
 	{
-		var intPtr = new IntPtr(*(int*)((byte*)self + 4));
-		GCHandle gCHandle = (GCHandle)intPtr;
+		GCHandle gCHandle = (GCHandle)new IntPtr(*(int*)((byte*)self + 4));
 		return (!((LyricDataObject)gCHandle.Target).Open()) ? (-2147467259) : 0;
 	}
 
 	internal unsafe static int DataObjectClose(NativeDataObject* self)
 	{
-		var intPtr = new IntPtr(*(int*)((byte*)self + 4));
-		GCHandle gCHandle = (GCHandle)intPtr;
+		GCHandle gCHandle = (GCHandle)new IntPtr(*(int*)((byte*)self + 4));
 		return (!((LyricDataObject)gCHandle.Target).Close()) ? (-2147467259) : 0;
 	}
 
 	[DebuggerStepThrough]
 	internal unsafe static void FreeEventHandlerRoot(DataEventHandlerRoot* self)
 	{
-		var intPtr = new IntPtr(*(int*)self);
-		GCHandle gCHandle = (GCHandle)intPtr;
+		GCHandle gCHandle = (GCHandle)new IntPtr(*(int*)self);
 		gCHandle.Free();
 		*(int*)self = 0;
 	}
@@ -834,8 +805,7 @@ internal unsafe partial class Module1
 	[DebuggerStepThrough]
 	internal unsafe static void FreeTargetRoot(DataTargetRoot* self)
 	{
-		var intPtr = new IntPtr(*(int*)self);
-		GCHandle gCHandle = (GCHandle)intPtr;
+		GCHandle gCHandle = (GCHandle)new IntPtr(*(int*)self);
 		gCHandle.Free();
 		*(int*)self = 0;
 	}
@@ -873,8 +843,8 @@ internal unsafe partial class Module1
 	{
 		// Both iterators must belong to the same non-null tree; otherwise the runtime's
 		// invalid-parameter handler is called before the nodes are compared.
-		uint owner = (uint)(*(int*)self);
-		if (owner == 0 || (int)owner != *(int*)_Right)
+		int owner = *(int*)self;
+		if (owner == 0 || owner != *(int*)_Right)
 		{
 			_invalid_parameter_noinfo();
 		}
@@ -985,10 +955,8 @@ internal unsafe partial class Module1
 
 	internal unsafe static int ParameterListFromXml(NativeParameterList* list, ushort* xml)
 	{
-		string obj = new string((char*)xml);
-		var intPtr = new IntPtr(*(int*)((byte*)list + 4));
-		GCHandle gCHandle = (GCHandle)intPtr;
-		((LyricParameterList)gCHandle.Target).FromXML(obj);
+		GCHandle gCHandle = (GCHandle)new IntPtr(*(int*)((byte*)list + 4));
+		((LyricParameterList)gCHandle.Target).FromXML(new string((char*)xml));
 		// Always returns 0; any failure in FromXML reaches the caller only as an exception.
 		return 0;
 	}
@@ -996,72 +964,55 @@ internal unsafe partial class Module1
 	internal unsafe static int ParameterListReadXmlFile(NativeParameterList* list, ushort* xmlFile)
 	{
 		string xmlFilePath = new string((char*)xmlFile);
-		var intPtr = new IntPtr(*(int*)((byte*)list + 4));
-		GCHandle gCHandle = (GCHandle)intPtr;
+		GCHandle gCHandle = (GCHandle)new IntPtr(*(int*)((byte*)list + 4));
 		return (!((LyricParameterList)gCHandle.Target).ReadXMLFile(xmlFilePath)) ? (-2147467259) : 0;
 	}
 
 	internal unsafe static int ParameterListAdd(NativeParameterList* list, ushort* key, ushort* value)
 	{
-		string obj = new string((char*)key);
-		string value2 = new string((char*)value);
-		var intPtr = new IntPtr(*(int*)((byte*)list + 4));
-		GCHandle gCHandle = (GCHandle)intPtr;
-		((LyricParameterList)gCHandle.Target).AddParameter(obj, value2);
+		GCHandle gCHandle = (GCHandle)new IntPtr(*(int*)((byte*)list + 4));
+		((LyricParameterList)gCHandle.Target).AddParameter(new string((char*)key), new string((char*)value));
 		return 0;
 	}
 
 	internal unsafe static int ParameterListDelete(NativeParameterList* list, ushort* key)
 	{
-		string obj = new string((char*)key);
-		var intPtr = new IntPtr(*(int*)((byte*)list + 4));
-		GCHandle gCHandle = (GCHandle)intPtr;
-		((LyricParameterList)gCHandle.Target).DeleteParameter(obj);
+		GCHandle gCHandle = (GCHandle)new IntPtr(*(int*)((byte*)list + 4));
+		((LyricParameterList)gCHandle.Target).DeleteParameter(new string((char*)key));
 		return 0;
 	}
 
 	internal unsafe static int ParameterListClear(NativeParameterList* list)
 	{
-		var intPtr = new IntPtr(*(int*)((byte*)list + 4));
-		GCHandle gCHandle = (GCHandle)intPtr;
+		GCHandle gCHandle = (GCHandle)new IntPtr(*(int*)((byte*)list + 4));
 		((LyricParameterList)gCHandle.Target).ClearListValues();
 		return 0;
 	}
 
 	internal unsafe static int ParameterListGetCount(NativeParameterList* list, int* value)
 	{
-		var intPtr = new IntPtr(*(int*)((byte*)list + 4));
-		GCHandle gCHandle = (GCHandle)intPtr;
-		LyricParameterList lyricParameterList = (LyricParameterList)gCHandle.Target;
-		*value = lyricParameterList.GetCount();
+		GCHandle gCHandle = (GCHandle)new IntPtr(*(int*)((byte*)list + 4));
+		*value = ((LyricParameterList)gCHandle.Target).GetCount();
 		return 0;
 	}
 
 	internal unsafe static int ParameterListExists(NativeParameterList* list, ushort* key, bool* value)
 	{
-		string obj = new string((char*)key);
-		var intPtr = new IntPtr(*(int*)((byte*)list + 4));
-		GCHandle gCHandle = (GCHandle)intPtr;
-		LyricParameterList lyricParameterList = (LyricParameterList)gCHandle.Target;
-		*value = lyricParameterList.Exists(obj);
+		GCHandle gCHandle = (GCHandle)new IntPtr(*(int*)((byte*)list + 4));
+		*value = ((LyricParameterList)gCHandle.Target).Exists(new string((char*)key));
 		return 0;
 	}
 
 	internal unsafe static int ParameterListSet(NativeParameterList* list, ushort* key, ushort* value)
 	{
-		string obj = new string((char*)key);
-		string value2 = new string((char*)value);
-		var intPtr = new IntPtr(*(int*)((byte*)list + 4));
-		GCHandle gCHandle = (GCHandle)intPtr;
-		return (!((LyricParameterList)gCHandle.Target).SetParameter(obj, value2)) ? (-2147467259) : 0;
+		GCHandle gCHandle = (GCHandle)new IntPtr(*(int*)((byte*)list + 4));
+		return (!((LyricParameterList)gCHandle.Target).SetParameter(new string((char*)key), new string((char*)value))) ? (-2147467259) : 0;
 	}
 
 	internal unsafe static int ParameterListWriteXmlFile(NativeParameterList* list, ushort* xmlFilePath)
 	{
-		string xmlFilePath2 = new string((char*)xmlFilePath);
-		var intPtr = new IntPtr(*(int*)((byte*)list + 4));
-		GCHandle gCHandle = (GCHandle)intPtr;
-		return (!((LyricParameterList)gCHandle.Target).WriteXMLToFile(xmlFilePath2)) ? (-2147467259) : 0;
+		GCHandle gCHandle = (GCHandle)new IntPtr(*(int*)((byte*)list + 4));
+		return (!((LyricParameterList)gCHandle.Target).WriteXMLToFile(new string((char*)xmlFilePath))) ? (-2147467259) : 0;
 	}
 
 	/// <summary>
@@ -1081,27 +1032,22 @@ internal unsafe partial class Module1
 			}
 			while (index < num);
 		}
-		var intPtr = new IntPtr(*(int*)((byte*)list + 4));
-		GCHandle gCHandle = (GCHandle)intPtr;
+		GCHandle gCHandle = (GCHandle)new IntPtr(*(int*)((byte*)list + 4));
 		((LyricParameterList)gCHandle.Target).RemoveRange(values);
 		return 0;
 	}
 
 	internal unsafe static int ParameterSetValue(NativeParameter* parameter, ushort* value)
 	{
-		string value2 = new string((char*)value);
-		var intPtr = new IntPtr(*(int*)((byte*)parameter + 4));
-		GCHandle gCHandle = (GCHandle)intPtr;
-		((LyricParameter)gCHandle.Target).SetValue(value2);
+		GCHandle gCHandle = (GCHandle)new IntPtr(*(int*)((byte*)parameter + 4));
+		((LyricParameter)gCHandle.Target).SetValue(new string((char*)value));
 		return 0;
 	}
 
 	internal unsafe static int ParameterSetName(NativeParameter* parameter, ushort* value)
 	{
-		string value2 = new string((char*)value);
-		var intPtr = new IntPtr(*(int*)((byte*)parameter + 4));
-		GCHandle gCHandle = (GCHandle)intPtr;
-		((LyricParameter)gCHandle.Target).SetName(value2);
+		GCHandle gCHandle = (GCHandle)new IntPtr(*(int*)((byte*)parameter + 4));
+		((LyricParameter)gCHandle.Target).SetName(new string((char*)value));
 		return 0;
 	}
 
@@ -1113,8 +1059,7 @@ internal unsafe partial class Module1
 	[DebuggerStepThrough]
 	internal unsafe static void FreeParamListItemsRoot(ParamListItemsRoot* self)
 	{
-		var intPtr = new IntPtr(*(int*)self);
-		GCHandle gCHandle = (GCHandle)intPtr;
+		GCHandle gCHandle = (GCHandle)new IntPtr(*(int*)self);
 		gCHandle.Free();
 		*(int*)self = 0;
 	}
