@@ -10,7 +10,6 @@ using Persistence = Renlerix.Enterprise.DataObject.Persistence;
 using Providers = Renlerix.Enterprise.DataObject.Providers;
 using Presentation = Renlerix.Enterprise.DataObject.Presentation;
 
-using Props       = System;
 using Parameters  = Renlerix.Enterprise.DataObject.Providers.Parameters;
 
 namespace Renlerix.Lyric.DataObject
@@ -62,8 +61,8 @@ namespace Renlerix.Lyric.DataObject
                 // A new engine is built on every assignment.
                 Engine = new LyricDataEngine(this);
 
-                Engine.EndOfData += new Props::EventHandler(OnEndOfData);
-                Engine.CommandDone += new Props::EventHandler<LyricCommandArgs>(OnCommandDone);
+                Engine.EndOfData += new EventHandler(OnEndOfData);
+                Engine.CommandDone += new EventHandler<LyricCommandArgs>(OnCommandDone);
 
                 // Opening happens right away, so assigning a configuration can block for up to 30
                 // seconds in Open.
@@ -560,7 +559,7 @@ namespace Renlerix.Lyric.DataObject
 
             if (Opened != null)
             {
-                ((System.IDisposable)Opened).Dispose();
+                Opened.Dispose();
             }
 
             if (Targets is System.IDisposable)
