@@ -45,12 +45,10 @@ namespace Renlerix.Lyric.DataObject
         public virtual void Execute(DataEngineCommand command)
         {
             // Take the specified command and execute the requested operation.
-            IDataApplier applier;
             IDictionary<String, String> finalValues;
             LyricCommandArgs args;
-            DataBoundColumnList count;
-            EventHandler<LyricCommandArgs> eventObj;
-            IEnumerator<DataBoundColumn> enumerator;
+            DataBoundColumnList bindings;
+            EventHandler<LyricCommandArgs> handler;
 
             // DataEngineCommand is cast by number. Any value that is not one of the four handled
             // cases, including the Move commands, Refresh and NoCommand, goes to the inner engine.
@@ -59,24 +57,12 @@ namespace Renlerix.Lyric.DataObject
                 case LyricCommandId.Clear:
                     // Clear the data-bound objects but do not call 
                     // Appy method.
-                    count = this.Data.Bindings;
-                    // The enumerator is disposed by hand in finally, which does the same job as a
-                    // foreach loop.
-                    enumerator = count.GetEnumerator();
-                    try
+                    bindings = this.Data.Bindings;
+                    foreach (DataBoundColumn column in bindings)
                     {
-                        while (enumerator.MoveNext())
-                        {
-                            DataBoundColumn column = enumerator.Current;
-                            this.Data.Clear(column.TargetName);
-                        }
+                        this.Data.Clear(column.TargetName);
                     }
-                    finally
-                    {
-                        if (enumerator != null)
-                            enumerator.Dispose();
-                    }
-                    if (count.Count > 0)
+                    if (bindings.Count > 0)
                         return;
                     break;
 
@@ -95,8 +81,7 @@ namespace Renlerix.Lyric.DataObject
                     // data-bound object texts as defined in the binding
                     // collection Bindings.
                     finalValues = this.GetObjectValues();
-                    applier = this.Applier;
-                    applier.Apply(finalValues);
+                    this.Applier.Apply(finalValues);
                     if (finalValues.Count > 0)
                         return;
                     break;
@@ -114,9 +99,9 @@ namespace Renlerix.Lyric.DataObject
             args = new LyricCommandArgs(command);
             // Copy the delegate first so that a handler removed between the null check and the
             // call cannot cause a null invocation.
-            eventObj = CommandDone;
-            if (eventObj != null)
-                eventObj(this, args);
+            handler = CommandDone;
+            if (handler != null)
+                handler(this, args);
         }
 
         // Execute the packed commands in slot order up to the first

@@ -44,17 +44,10 @@ namespace Renlerix.Lyric.DataObject
         {
             // Items must not change during a tick. If an Alarm handler calls Schedule or Cleanup,
             // the List enumerator throws InvalidOperationException on its next MoveNext.
-            List<LyricDataTimerItem>.Enumerator enumr = this.Items.GetEnumerator();
-            
             // With no scheduled items this does nothing.
-            if (enumr.MoveNext())
+            foreach (LyricDataTimerItem item in this.Items)
             {
-                do
-                {
-                    LyricDataTimerItem item = enumr.Current;
-                    item.Tick();
-                }
-                while (enumr.MoveNext());
+                item.Tick();
             }
         }
 
