@@ -465,10 +465,10 @@ internal unsafe partial class Module1
 	}
 
 	[DebuggerStepThrough]
-	internal unsafe static Marshaller.Context* SetMessage(Marshaller.Context* context, string t)
+	internal unsafe static Marshaller.Context* SetMessage(Marshaller.Context* context, string message)
 	{
 		GCHandle gCHandle = (GCHandle)new IntPtr(*(int*)context);
-		gCHandle.Target = t;
+		gCHandle.Target = message;
 		return context;
 	}
 
