@@ -11,7 +11,7 @@ namespace Renlerix.Lyric.DataObject.Tests
 
         private readonly NativeParameterList* list = Module1.ParameterListCreate();
 
-        private LyricParameterList Lyric
+        private new LyricParameterList Lyric
         {
             get { return Managed<LyricParameterList>(list); }
         }
